@@ -7,7 +7,7 @@ namespace ObvoFen.Models
 {
     class DataReporting
     {
-        const int propertyKeysCount = 30;
+        static readonly int propertyKeysCount = Enum.GetNames(typeof(DataReportingTrack)).Length;
         DateTime sessionStartTime = DateTime.Now;
         public Reporting SessionReporting;
         private ApplicationData sessionReportingData;

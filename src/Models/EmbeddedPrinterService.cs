@@ -282,8 +282,8 @@ namespace ObvoFen.Models
                         int printCount = GetPrintCount(portConnection);
                         pDevice = new PrinterDevice { FullSerialNumber = serialNumber, Name = productName, ProductNumber = productNumber, PrintCount = printCount, Location = portConnection, UUID = uuid };
 
-                        // Update with DORDALIO image and URLs.
-                        if (pDevice != null && !pDevice.TryReadingAdditionalDataFromDORDALIO())
+                        // Update with the stored image and URLs.
+                        if (pDevice != null && !pDevice.TryReadingAdditionalDataFromHPSA())
                         {
                             ProductWebService.GetProductImageFileFromPIDS(ref pDevice);
                         }

@@ -187,7 +187,7 @@ namespace ObvoFen.Models
             EAutoFirmwareStatusChangedResult eAutoFirmwareStatusChangedResult = EmbeddedPrinterService.EnableAutomaticFirmwareUpdates(this, enableAutomaticFirmware);
 
             //Update status
-            if (eAutoFirmwareStatusChangedResult == EAutoFirmwareStatusChangedResult.Success)
+            if (eAutoFirmwareStatusChangedResult == EAutoFirmwareStatusChangedResult.Changed)
             {
                 // Re-read from the printer only on success, so a failed change leaves the cached
                 // value as it was.

@@ -131,7 +131,7 @@ namespace ObvoFen.Models
             EAutoFirmwareUpdateStatus retVal = EAutoFirmwareUpdateStatus.NotDetected;
             try
             {
-                if (PrinterStatus == EPrinterStatus.Detected)
+                if (PrinterStatus != EPrinterStatus.NotDetected)
                 {
                     retVal = CommonUtils.CurrentPrinterDevice.AutomaticFirmwareUpdateStatus;
                 }
@@ -150,7 +150,7 @@ namespace ObvoFen.Models
             try
             {
                 retVal = CommonUtils.CurrentPrinterDevice.EnableAutomaticFirmwareUpdates(enableAutomaticFirmware);
-                if (retVal == EAutoFirmwareStatusChangedResult.Succeeded)
+                if (retVal == EAutoFirmwareStatusChangedResult.Changed)
                 {
                     AutomaticFirmwareUpdateStatus = CheckAutomaticFirmwareUpdateStatus();
                 }
@@ -187,7 +187,7 @@ namespace ObvoFen.Models
         public void ClearPendingTasks()
         {
             cancellationTokenSource.Cancel();
-            CommonUtils.PSDrRunningOverlayVMInstance.ClearPendingTasks();
+            CommonUtils.PSDrRunningOverlayVMInstance?.ClearPendingTasks();
         }
 
         //-----------------------------------------------------------------------

@@ -421,7 +421,7 @@ namespace ObvoFen.ViewModels
         /// Retrieve Customer Feedback launcher path
         /// </summary>
         /// <returns>returns cft launcher path</returns>
-        private string RetrieveCustomerFeedbackPath()
+        internal string RetrieveCustomerFeedbackPath()
         {
             string programFilesLocation = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
             string programFilesX86Location = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86);

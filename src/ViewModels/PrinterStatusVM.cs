@@ -107,7 +107,7 @@ namespace ObvoFen.ViewModels
                 // these, AutoFirmwareUpdateStatusColor and AutomaticFirmwareUpdateStatus read the
                 // printer object, not IsAutoFirmwareUpdateEnabled, so what they show depends on
                 // that object's own state after the call.
-                if (result == EAutoFirmwareStatusChangedResult.Success) {
+                if (result == EAutoFirmwareStatusChangedResult.Changed) {
                     IsAutoFirmwareUpdateEnabled = newStatus;
                     OnPropertyChanged("EnableFirmwareUpdateButton");
                     OnPropertyChanged("AutomaticFirmwareUpdateStatus");
@@ -125,7 +125,7 @@ namespace ObvoFen.ViewModels
                     string title = Models.CommonUtils.GetTranslationFor("POC_ErrorTitle");
                     string message = Models.CommonUtils.GetTranslationFor("POC_AutofirmwareUpdateStatusChangeMessage");
                     // The messages array is indexed by the numeric value of the result. Index 0 is
-                    // the empty string, and it is never shown here because Success is handled
+                    // the empty string, and it is never shown here because Changed is handled
                     // above. Indexes 1 to 3 pair with the error, not-idle and timeout texts, so if
                     // the enum is reordered or extended, this array has to change with it.
                     string other = messages[(int)result];

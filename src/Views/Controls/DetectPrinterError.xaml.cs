@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace ObvoFen.Views.Controls
+{
+    /// <summary>
+    /// Interaction logic for DetectPrinterError.xaml
+    /// </summary>
+    public partial class DetectPrinterError : UserControl
+    {
+        public DetectPrinterError()
+        {
+            InitializeComponent();
+        }
+    }
+}
