@@ -17,7 +17,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
 
         public static bool IsDebug { get; set; }
 
-        public static string LogFile { get; } = Path.Combine(Path.GetTempPath(), "ObvoFen_debug.log");
+        private static readonly string LogFile = Path.Combine(Path.GetTempPath(), "ObvoFen_debug.log");
 
         public static void LogDebugMessage(string message, IndentType indent = IndentType.None)
         {
