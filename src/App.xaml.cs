@@ -46,7 +46,7 @@ namespace ObvoFen
             {
                 // Started before the window binds to the view model, so the check runs once. The
                 // window stays hidden; the result pages end the app once the check is done.
-                CommonUtils.MainVMInstance.RunSilentMode();
+                mainVM.RunSilentMode();
             }
             MainWindow window = new MainWindow { DataContext = mainVM };
             if (!CommandLineParser.IsSilentMode)

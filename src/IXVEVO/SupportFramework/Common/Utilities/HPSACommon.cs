@@ -14,10 +14,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
         /// <summary>
         /// From version 9 on, the suite keeps its framework assemblies in the parent folder.
         /// </summary>
-        public static bool IsHPSA9OrHigher
-        {
-            get { return File.Exists(Path.Combine(ParentPath, "HP.SupportFramework.Common.dll")); }
-        }
+        public static bool IsHPSA9OrHigher { get; } = File.Exists(Path.Combine(ParentPath, "HP.SupportFramework.Common.dll"));
 
         public static bool Is64BitSystem
         {
