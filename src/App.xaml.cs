@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
 using IXVEVO.SupportFramework.Common.Utilities;
@@ -23,6 +24,9 @@ namespace ObvoFen
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            // Calls into the suite's assemblies resolve them from the app's own folder, whatever
+            // folder the link was opened from.
+            Directory.SetCurrentDirectory(CommonUtils.AppPath);
             // Parses the command line; a link or switches it can't take end the app at once.
             CustomProtocolManager protocolManager = new CustomProtocolManager();
             if (protocolManager.ParsingError)

@@ -280,10 +280,10 @@ namespace ObvoFen.Models
                 if (HPSACommon.IsHPSA9OrHigher)
                 {
                     currentDir = Directory.GetCurrentDirectory();
-                    // On HPSA 9 or higher the framework assemblies are resolved from the parent
-                    // folder, so the working directory moves there for the call and is restored in
-                    // finally.
-                    Directory.SetCurrentDirectory("..");
+                    // On HPSA 9 or higher the framework assemblies are resolved from the suite's
+                    // folder, so the working directory moves there by its full path, which parallel
+                    // calls can't stack, and is restored in finally.
+                    Directory.SetCurrentDirectory(HPSACommon.ParentPath);
                 }
                 result = DynamicInvoke.Invoke(frameworkCommonName, className, methodName, arguments, classObject);
             }
@@ -313,7 +313,7 @@ namespace ObvoFen.Models
                 if (HPSACommon.IsHPSA9OrHigher)
                 {
                     currentDir = Directory.GetCurrentDirectory();
-                    Directory.SetCurrentDirectory("..");
+                    Directory.SetCurrentDirectory(HPSACommon.ParentPath);
                 }
                 result = DynamicInvoke.Invoke(frameworkCommonName, className, methodName, arguments, classObject);
             }
