@@ -31,12 +31,13 @@ namespace ObvoFen.Tests
         }
 
         [Fact]
-        public void RefusesLinkWithoutQueryStateDataWithoutItsValuesAndEmptyArgument()
+        public void RefusesLinkWithoutQueryStateDataWithoutItsValuesAndEmptyOrNoArguments()
         {
             Assert.False(CommandLineParser.ParseCommandLine(new[] { "obvofen://run" }));
             Assert.False(CommandLineParser.ParseCommandLine(new[] { "obvofen://run?LaunchPoint=1&EnableStateData=true&SessionId=42&Source=suite" }));
             Assert.True(CommandLineParser.ParseCommandLine(new[] { "obvofen://run?LaunchPoint=1&EnableStateData=true&SessionId=42&Source=suite&Context=home" }));
             Assert.False(CommandLineParser.ParseCommandLine(new[] { "ObvoFen.exe", "" }));
+            Assert.False(CommandLineParser.ParseCommandLine(new string[0]));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Microsoft.Win32;
 using ObvoFen.Models;
 using Xunit;
@@ -19,6 +20,17 @@ namespace ObvoFen.Tests
                 Assert.True(searcher.MatchPrinterPortAndUUID("WSD-5c1e9a4b-0001", uuid));
                 Assert.False(searcher.MatchPrinterPortAndUUID("WSD-77770000-0002", uuid));
             }
+        }
+
+        [Theory]
+        [InlineData("http://192.168.1.20:3910/WebServices/Device", "192.168.1.20")]
+        [InlineData("192.168.1.20,fe80::1c2d:3e4f:5a6b:7c8d", "192.168.1.20")]
+        public void ClearsSchemePortAndSecondAddressFromTheRegistryValue(string value, string address)
+        {
+            object[] arguments = { value };
+            typeof(IPSearcher).GetMethod("ClearIPAddress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new IPSearcher(), arguments);
+
+            Assert.Equal(address, arguments[0]);
         }
     }
 }

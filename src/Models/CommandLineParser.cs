@@ -41,8 +41,7 @@ namespace ObvoFen.Models {
                 DebugLog.LogDebugMessage("args.length=" + args.Length + "\r\nargs: " + string.Join(" ", args), DebugLog.IndentType.None);
             }
 
-            // A single empty argument rejects the whole command line, because the Substring call
-            // further down would throw on an empty string.
+            // A single empty argument rejects the whole command line.
             bool hasValidArgs = true;
             for (int i = 0; i < args.Length; i++) {
                 if (string.IsNullOrEmpty(args[i])) {
@@ -58,7 +57,7 @@ namespace ObvoFen.Models {
                     inputParameters += args[i] + " ";
                 }
                 inputParameters = inputParameters.Trim();
-                if (inputParameters.Substring(inputParameters.Length - 1) == "/") {
+                if (inputParameters.EndsWith("/")) {
                     inputParameters = inputParameters.Substring(0, inputParameters.Length - 1);
                 }
 

@@ -104,6 +104,7 @@ namespace ObvoFen.Models
         /// </summary>
         public static void LoadWebPages(string launcherKey)
         {
+            string currentDir = null;
             try
             {
                 string launcherExe = "HPSALauncher.exe";
@@ -116,12 +117,11 @@ namespace ObvoFen.Models
                 ProcessStartInfo p = new ProcessStartInfo();
                 p.FileName = launcherExe;
                 p.Arguments = launcherKey;
-                string currentDir = Directory.GetCurrentDirectory();
-                // The working directory is changed for the whole process and is put back only when
-                // Process.Start succeeds; if it throws, the changed directory stays in place.
+                currentDir = Directory.GetCurrentDirectory();
+                // The working directory is changed for the whole process and is put back in
+                // finally, also when Process.Start throws.
                 Directory.SetCurrentDirectory(HPSACommon.ParentPath);
                 Process.Start(p);
-                Directory.SetCurrentDirectory(currentDir);
             }
             catch (Exception e)
             {
@@ -129,6 +129,10 @@ namespace ObvoFen.Models
                 {
                     DebugLog.LogDebugMessage("Exception in LoadWebPages(): " + e.Message, DebugLog.IndentType.None);
                 }
+            }
+            finally
+            {
+                if (!String.IsNullOrEmpty(currentDir)) { Directory.SetCurrentDirectory(currentDir); }
             }
         }
         
@@ -144,18 +148,20 @@ namespace ObvoFen.Models
                 {
                     DebugLog.LogDebugMessage(String.Format("Running StartProcess({0},{1});", systemPath + programName, parameters), DebugLog.IndentType.None);
                 }
-                Process myProcess = new Process();
-                ProcessStartInfo myProcessStartInfo = new ProcessStartInfo(systemPath + programName);
-                myProcessStartInfo.FileName = systemPath + programName;
-                if (parameters != null)
+                using (Process myProcess = new Process())
                 {
-                    myProcessStartInfo.Arguments = parameters;
+                    ProcessStartInfo myProcessStartInfo = new ProcessStartInfo(systemPath + programName);
+                    myProcessStartInfo.FileName = systemPath + programName;
+                    if (parameters != null)
+                    {
+                        myProcessStartInfo.Arguments = parameters;
+                    }
+                    // With shell execution off, the file must be an executable rather than a
+                    // document or a link.
+                    myProcessStartInfo.UseShellExecute = false;
+                    myProcess.StartInfo = myProcessStartInfo;
+                    myProcess.Start();
                 }
-                // With shell execution off, the file must be an executable rather than a document
-                // or a link.
-                myProcessStartInfo.UseShellExecute = false;
-                myProcess.StartInfo = myProcessStartInfo;
-                myProcess.Start();
             }
             catch (Exception e)
             {
@@ -213,11 +219,13 @@ namespace ObvoFen.Models
                     DebugLog.LogDebugMessage(string.Format("Running LaunchCustomProtocol({0});", customUrl), DebugLog.IndentType.None);
                 }
 
-                Process myProcess = new Process
+                using (Process myProcess = new Process
                 {
                     StartInfo = { FileName = customUrl, UseShellExecute = true }
-                };
-                myProcess.Start();
+                })
+                {
+                    myProcess.Start();
+                }
             }
             catch (Exception e)
             {
@@ -398,12 +406,14 @@ namespace ObvoFen.Models
                 string regKey = "SOFTWARE\\" + path + "\\HPActiveSupport\\Resources\\ObvoFen";
                 // The key is opened for writing under HKLM; if it is missing or access is denied,
                 // the call on the null result throws and is only logged.
-                RegistryKey keyRun = Registry.LocalMachine.OpenSubKey(regKey, true);
-                // The time is written in round-trip UTC form, for example "2020-01-02T03:04:05Z".
-                string lastRun = DateTime.UtcNow.ToString("s") + "Z";
-                keyRun.SetValue("LastRun", lastRun, RegistryValueKind.String);
-                int overAllResult = 0;
-                keyRun.SetValue("OverallResult", overAllResult, RegistryValueKind.DWord);
+                using (RegistryKey keyRun = Registry.LocalMachine.OpenSubKey(regKey, true))
+                {
+                    // The time is written in round-trip UTC form, for example "2020-01-02T03:04:05Z".
+                    string lastRun = DateTime.UtcNow.ToString("s") + "Z";
+                    keyRun.SetValue("LastRun", lastRun, RegistryValueKind.String);
+                    int overAllResult = 0;
+                    keyRun.SetValue("OverallResult", overAllResult, RegistryValueKind.DWord);
+                }
             }
             catch (Exception e)
             {
@@ -432,9 +442,9 @@ namespace ObvoFen.Models
         }
 
         /// <summary>
-        /// Tries the local image file first, then the image URI. If neither gives an image, it asks
-        /// the web service once for a file and retries; on that second attempt it falls back to the
-        /// built-in placeholder.
+        /// Tries the local image file first, when it exists, then the image URI. If neither gives an
+        /// image, it asks the web service once for a file and retries; on that second attempt it
+        /// falls back to the built-in placeholder.
         /// </summary>
         internal static BitmapImage GetPrinterImage(bool isRecall = false)
         {
@@ -443,7 +453,7 @@ namespace ObvoFen.Models
             {
                 if (CurrentPrinterDevice != null)
                 {
-                    if (!String.IsNullOrEmpty(CurrentPrinterDevice.ImageFile))
+                    if (File.Exists(CurrentPrinterDevice.ImageFile))
                     {
                         bi = new BitmapImage(new Uri(CurrentPrinterDevice.ImageFile, UriKind.Absolute));
                     }

@@ -106,9 +106,11 @@ namespace ObvoFen.Models
         {
             try
             {
-                RegistryKey tempRegistrySubKey = Registry.LocalMachine.CreateSubKey(_keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                tempRegistrySubKey.SetValue("StateDataSupport", true);
-                tempRegistrySubKey.SetValue("StateDataSupportVersion", "1.0.0.0");
+                using (RegistryKey tempRegistrySubKey = Registry.LocalMachine.CreateSubKey(_keyName, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
+                    tempRegistrySubKey.SetValue("StateDataSupport", true);
+                    tempRegistrySubKey.SetValue("StateDataSupportVersion", "1.0.0.0");
+                }
             }
             catch (Exception exception)
             {
@@ -121,9 +123,11 @@ namespace ObvoFen.Models
         {
             try
             {
-                RegistryKey tempRegistrySubKey = Registry.LocalMachine.OpenSubKey(_keyName, true);
-                tempRegistrySubKey.DeleteValue("StateDataSupport");
-                tempRegistrySubKey.DeleteValue("StateDataSupportVersion");
+                using (RegistryKey tempRegistrySubKey = Registry.LocalMachine.OpenSubKey(_keyName, true))
+                {
+                    tempRegistrySubKey.DeleteValue("StateDataSupport");
+                    tempRegistrySubKey.DeleteValue("StateDataSupportVersion");
+                }
             }
             catch (Exception exception)
             {

@@ -16,7 +16,7 @@ namespace ObvoFen.Models
         /// </summary>
         static EmbeddedPrinterService()
         {
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(
                 delegate (Object obj, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
                 {
@@ -133,7 +133,7 @@ namespace ObvoFen.Models
                     httpRequest.Timeout = 15000; // 15s
 
                     StringBuilder body = new StringBuilder();
-                    body.Append("<?xml version=\"1.0\" encoding=\"UTF - 8\"?>");
+                    body.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                     body.Append("<fwudyn:FirmwareUpdateConfig xsi:schemaLocation=\"http://www.hp.com/schemas/imaging/con/ledm/firmwareupdatedyn/2010/12/12 FirmwareUpdateDyn.xsd\" ");
                     body.Append("xmlns:fwudyn=\"http://www.hp.com/schemas/imaging/con/ledm/firmwareupdatedyn/2010/12/12\" ");
                     body.Append("xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">");

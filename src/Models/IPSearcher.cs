@@ -439,7 +439,11 @@ namespace ObvoFen.Models
             try
             {
                 //Get value from registry
-                registryValue = Registry.LocalMachine.OpenSubKey(regKeyName)?.GetValue(regKeyProperty, null)?.ToString();}
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(regKeyName))
+                {
+                    registryValue = key?.GetValue(regKeyProperty, null)?.ToString();
+                }
+            }
             catch (Exception ex)
             {
                 if (DebugLog.IsDebug)
@@ -545,20 +549,18 @@ namespace ObvoFen.Models
                     ipAddress = ipAddress.Trim();
                     ipAddress = ipAddress.Replace(@"http://", "");
 
-                    int lastComma = ipAddress.LastIndexOf(':');
-                    if (lastComma >= 0)
+                    // A second address after a comma is cut first, so that its colons are not
+                    // taken for the port.
+                    int firstComma = ipAddress.IndexOf(',');
+                    if (firstComma >= 0)
                     {
-                        ipAddress = ipAddress.Remove(lastComma);
+                        ipAddress = ipAddress.Remove(firstComma);
                     }
-                    else
-                    {
-                        // Commas are only looked at when there is no colon.
-                        lastComma = ipAddress.LastIndexOf(',');
 
-                        if (lastComma >= 0)
-                        {
-                            ipAddress = ipAddress.Remove(lastComma);
-                        }
+                    int lastColon = ipAddress.LastIndexOf(':');
+                    if (lastColon >= 0)
+                    {
+                        ipAddress = ipAddress.Remove(lastColon);
                     }
                 }
             }

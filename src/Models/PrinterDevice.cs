@@ -388,11 +388,11 @@ namespace ObvoFen.Models
                     foreach (string subKey in hpsaKey.GetSubKeyNames())
                     {
                         // The reverse of the serial search: a subkey name contained in the full
-                        // serial matches. There is no break, so the last match sets the fields and
-                        // the result.
-                        if (FullSerialNumber.Contains(subKey))
+                        // serial matches, and the first one read sets the fields and the result.
+                        if (FullSerialNumber.Contains(subKey) && ReadRegistryData(subKey))
                         {
-                            result = ReadRegistryData(subKey);
+                            result = true;
+                            break;
                         }
                     }
                 }

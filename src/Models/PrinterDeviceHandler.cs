@@ -40,6 +40,7 @@ namespace ObvoFen.Models
         }
         private void DiscoverHPPrinters()
         {
+            ManagementObjectCollection printerObjectCollection = null;
             try
             {
                 _PrinterDevices = new ConcurrentDictionary<string, PrinterDevice>();
@@ -48,7 +49,7 @@ namespace ObvoFen.Models
                 // A serial passed on the command line narrows discovery; null or blank means every
                 // printer found by registry is kept.
                 string serialNumber = CommandLineParser.PrinterSerialNumber?.Trim();
-                ManagementObjectCollection printerObjectCollection = GetPrintersFromWMI();
+                printerObjectCollection = GetPrintersFromWMI();
 
                 foreach (var printer in printerObjectCollection)
                 {
@@ -174,6 +175,10 @@ namespace ObvoFen.Models
             catch (Exception ex)
             {
                 if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Exception in DiscoverHPPrinters(): " + ex.Message, DebugLog.IndentType.None); }
+            }
+            finally
+            {
+                printerObjectCollection?.Dispose();
             }
         }
         /// <summary>
