@@ -42,6 +42,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                     regKeyIePe = Registry.LocalMachine.CreateSubKey(regPath);
                 }
                 regKeyIePe.SetValue("WarnOnOpen", 00000000, RegistryValueKind.DWord);
+                regKeyIePe.Close();
             }
             catch (Exception ex)
             {
@@ -79,6 +80,9 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                             keyFound = true;
                             break; // we found our GUID so no need to continue
                         }
+                        // Another program's key is closed and let go, so it is not deleted below.
+                        lrKey?.Close();
+                        lrKey = null;
                     }
 
                     // If elevation key is not found and we are trying to add...simply create it
@@ -95,6 +99,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                     {
                         if (addKey)
                         {
+                            lrKey.Close();
                             lrKey = Registry.LocalMachine.OpenSubKey(regPath + "\\" + guidName, true);
                         }
                     }
@@ -144,7 +149,9 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 }
                 regKey.SetValue("", "URL: " + UrlProtocol + " Protocol");
                 regKey.SetValue("URL Protocol", "");
-                regKey = regKey.CreateSubKey(@"shell\open\command");
+                RegistryKey commandKey = regKey.CreateSubKey(@"shell\open\command");
+                regKey.Close();
+                regKey = commandKey;
                 regKey.SetValue("", "\"" + exePath + "\" %1");
                 if (regKey != null)
                 {
@@ -191,15 +198,15 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             try
             {
                 // Remove the custom protocol registration
-                Registry.ClassesRoot.DeleteSubKeyTree(UrlProtocol);
+                Registry.ClassesRoot.DeleteSubKeyTree(UrlProtocol, false);
 
                 // Remove the Internet Explorer prompt to show the 'ProtocolExecute' dialog.
-                Registry.LocalMachine.DeleteSubKeyTree("Software\\Microsoft\\Internet Explorer\\ProtocolExecute\\" + UrlProtocol);
+                Registry.LocalMachine.DeleteSubKeyTree("Software\\Microsoft\\Internet Explorer\\ProtocolExecute\\" + UrlProtocol, false);
 
                 // If this is 64 bit machine, also remove the 'ProtocolExecute' key from Wow6432Node
                 if (Is64Bit())
                 {
-                    Registry.LocalMachine.DeleteSubKeyTree("Software\\Wow6432Node\\Microsoft\\Internet Explorer\\ProtocolExecute\\" + UrlProtocol);
+                    Registry.LocalMachine.DeleteSubKeyTree("Software\\Wow6432Node\\Microsoft\\Internet Explorer\\ProtocolExecute\\" + UrlProtocol, false);
                 }
 
                 // Remove the ElevationPolicy key that disabled the warning "This client is trying to open an external program"
