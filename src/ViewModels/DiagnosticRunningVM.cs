@@ -136,6 +136,7 @@ namespace ObvoFen.ViewModels
                 {
                     Navigator.NavigateToUserControl((System.Windows.Controls.UserControl)CommonUtils.GetPrinterOfflineInfoPage());
                     CommonUtils.MainVMInstance.DockPanelVisibility = System.Windows.Visibility.Visible;
+                    CommonUtils.MainVMInstance.PSDrButtonVisibility = System.Windows.Visibility.Visible;
                     // Must run before IsFirstRun is cleared, since the first-run events are sent
                     // only while it is still true.
                     SetTrackingDataForPrinter();

@@ -173,9 +173,12 @@ namespace ObvoFen.ViewModels
                 // OpenSubKey with write access returns null when the key is absent; CreateSubKey
                 // is only called then. Both need write access to HKLM, and a failure is only
                 // logged in debug mode.
-                if (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName, true) == null)
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName, true))
                 {
-                    Microsoft.Win32.Registry.LocalMachine.CreateSubKey(keyName);
+                    if (key == null)
+                    {
+                        Microsoft.Win32.Registry.LocalMachine.CreateSubKey(keyName)?.Close();
+                    }
                 }
             }
             catch (Exception ex)

@@ -92,6 +92,7 @@ namespace ObvoFen.ViewModels
         }
         
         private void runCheckPSDr(object sender, System.ComponentModel.DoWorkEventArgs e) {
+            Process process = null;
             try {
                 if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
                     IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("runCheckPSDr", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
@@ -111,7 +112,7 @@ namespace ObvoFen.ViewModels
                 
                 arg += " -s";
                 
-                Process process = new Process();
+                process = new Process();
                 process.StartInfo.FileName = commandPath;
                 process.StartInfo.Arguments = arg;
                 process.StartInfo.UseShellExecute = false;
@@ -215,7 +216,12 @@ namespace ObvoFen.ViewModels
                 if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
                     IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("runCheckPSDr exception: " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
                 }
-            } 
+                // A launcher that could not start or be followed counts as given up, so the
+                // completion handler closes the overlay.
+                _cancellationTokenSource.Cancel();
+            } finally {
+                process?.Dispose();
+            }
         }
         
         void backgroundPSDrCheckRunner_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)

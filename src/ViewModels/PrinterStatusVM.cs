@@ -93,8 +93,7 @@ namespace ObvoFen.ViewModels
                 }
                 
                 // The wait cursor covers the blocking EnableAutomaticFirmwareUpdate call on the
-                // calling thread. If that call throws, the catch below does not restore the arrow
-                // cursor.
+                // calling thread. If that call throws, the catch below restores the arrow cursor.
                 SetCursor(Cursors.Wait);
                 // The new state is computed once, before the call. The printer is asked for the
                 // opposite of what the view currently shows, and the local flag is updated only
@@ -135,6 +134,7 @@ namespace ObvoFen.ViewModels
                 if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
                     IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in HandleAutoFirmwareUpdateCommand(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
                 }
+                SetCursor(Cursors.Arrow);
             } 
         }
         

@@ -43,15 +43,17 @@ namespace ObvoFen.ViewModels
             {
                 try
                 {
-                    RegistryKey key = Registry.CurrentUser.OpenSubKey(_keyName, false);
-                    if (key == null)
+                    using (RegistryKey key = Registry.CurrentUser.OpenSubKey(_keyName, false))
                     {
-                        return false;
+                        if (key == null)
+                        {
+                            return false;
+                        }
+                        // Convert.ToBoolean throws on a value other than "True" or "False" in any
+                        // case. That path is caught and returns false.
+                        bool value = !(Convert.ToBoolean(key.GetValue("welcome", "True")));
+                        return value;
                     }
-                    // Convert.ToBoolean throws on a value other than "True" or "False" in any
-                    // case. That path is caught and returns false.
-                    bool value = !(Convert.ToBoolean(key.GetValue("welcome", "True")));
-                    return value;
                 }
                 catch (Exception ex)
                 {
@@ -74,8 +76,11 @@ namespace ObvoFen.ViewModels
                         key = Registry.CurrentUser.CreateSubKey(_keyName);
                     }
 
-                    // Stored inverted to match the getter. Saving true writes False.
-                    key.SetValue("welcome", !value);
+                    using (key)
+                    {
+                        // Stored inverted to match the getter. Saving true writes False.
+                        key.SetValue("welcome", !value);
+                    }
                 }
                 catch (Exception ex)
                 {
