@@ -34,7 +34,6 @@ namespace ObvoFen.Models {
             string key = string.Empty;
             string val = string.Empty;
             string cmd = string.Empty;
-            string cmdUpper = string.Empty;
             string inputParameters = string.Empty;
 
             if (DebugLog.IsDebug) {
@@ -64,45 +63,45 @@ namespace ObvoFen.Models {
                 if (DebugLog.IsDebug) {
                     DebugLog.LogDebugMessage("InputParameters = " + inputParameters.Trim(), DebugLog.IndentType.None);
                 }
-                // Despite its name this holds the lower-cased input; it is used only for prefix
-                // tests, while values are taken from inputParameters so that they keep their case.
-                cmdUpper = inputParameters.ToLower();
+                // The lower-cased input is used only for prefix tests, while values are taken from
+                // inputParameters so that they keep their case.
+                cmd = inputParameters.ToLower();
                 // A bare link with no action or parameters launches with the default launch point
                 // 0.
-                if (cmdUpper.Equals(launcherprotocol)) {
+                if (cmd.Equals(launcherprotocol)) {
                     LaunchPoint = "0";
                     return true;
                 }
-                if (cmdUpper.StartsWith(launcherprotocol)) {
-                    int len = cmdUpper.Length;
+                if (cmd.StartsWith(launcherprotocol)) {
+                    int len = cmd.Length;
                     int inputLen = launcherprotocol.Length;
                     if (len > inputLen) {
-                        // From here cmdUpper holds the original-case text after the prefix, for
+                        // From here cmd holds the original-case text after the prefix, for
                         // example "run?LaunchPoint=3".
-                        cmdUpper = inputParameters.Substring(inputLen, len - inputLen);
+                        cmd = inputParameters.Substring(inputLen, len - inputLen);
                         if (DebugLog.IsDebug) {
-                            DebugLog.LogDebugMessage("Input = " + cmdUpper, DebugLog.IndentType.None);
+                            DebugLog.LogDebugMessage("Input = " + cmd, DebugLog.IndentType.None);
                         }
                     }
 
                     // Split the incoming URL through '?' initially. Check for parameters count before further split.
-                    int index = cmdUpper.IndexOf("?");
+                    int index = cmd.IndexOf("?");
                     if (index < 0) { // Did not find '?' in the input
                         return false;
                     }
                     // The action is cut out but never checked, so any action text is accepted.
-                    string action = cmdUpper.Substring(0, index + 1); // Copy action.
-                    cmdUpper = cmdUpper.Substring(index + 1); // Copy the param list after ?
+                    string action = cmd.Substring(0, index + 1); // Copy action.
+                    cmd = cmd.Substring(index + 1); // Copy the param list after ?
 
                     // If there are no arguments following that then return.
-                    if (string.IsNullOrEmpty(cmdUpper)) {
+                    if (string.IsNullOrEmpty(cmd)) {
                         // A link ending in '?' with nothing after it is accepted without the
                         // LaunchPoint check below, so LaunchPoint may stay null.
                         return true;
                     }
 
                     //If there are arguments following, then split the next portion of the string based on '&' and '='
-                    string[] paramlist = cmdUpper.Split(amps);
+                    string[] paramlist = cmd.Split(amps);
                     foreach (string s in paramlist) {
                         // Splits on the first '=' only, so a value may itself contain '='; a key
                         // with no '=' gets an empty value.
@@ -190,8 +189,8 @@ namespace ObvoFen.Models {
                     // and falls through to default, so it is skipped harmlessly.
                     for (int i = 1; i < listOfArgs.Count; i++) {
                         bool hasError = true;
-                        cmdUpper = listOfArgs[i].ToLower();
-                        switch (cmdUpper) {
+                        cmd = listOfArgs[i].ToLower();
+                        switch (cmd) {
                             case "/p": //LaunchPoint command
                                 LaunchPoint = "0";
                                 //next line should be an int

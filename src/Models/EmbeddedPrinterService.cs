@@ -34,7 +34,7 @@ namespace ObvoFen.Models
         /// <returns>Return the printer status.</returns>
         public static EPrinterStatus GetPrinterStatus(PrinterDevice printerDevice)
         {
-            EPrinterStatus isOffline = EPrinterStatus.NotDetected;
+            EPrinterStatus printerStatus = EPrinterStatus.NotDetected;
             try
             {
                 HttpWebRequest httpRequest = WebRequest.Create("http://" + printerDevice.Location) as HttpWebRequest;
@@ -48,7 +48,7 @@ namespace ObvoFen.Models
                 {
                     if (httpResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        isOffline = (bool)(printerDevice.WorkOffline ?? true) ? EPrinterStatus.Offline : EPrinterStatus.Online;
+                        printerStatus = (bool)(printerDevice.WorkOffline ?? true) ? EPrinterStatus.Offline : EPrinterStatus.Online;
                     }
 
                     httpResponse.Close();
@@ -59,7 +59,7 @@ namespace ObvoFen.Models
                 if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Exception in GetPrinterStatus(): " + ex.Message, DebugLog.IndentType.None); }
             }
 
-            return isOffline;
+            return printerStatus;
         }
 
         /// <summary>

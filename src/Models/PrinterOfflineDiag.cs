@@ -49,12 +49,12 @@ namespace ObvoFen.Models
             {
                 try
                 {
-                    bool? len = WindowsUpdateCheck.HasPendingUpdates();
-                    if (len == null)
+                    bool? hasPendingUpdates = WindowsUpdateCheck.HasPendingUpdates();
+                    if (hasPendingUpdates == null)
                     {
                         WindowsUpdateStatus = EWindowsUpdateStatus.NotDetected;
                     }
-                    else if (len == true)
+                    else if (hasPendingUpdates == true)
                     {
                         WindowsUpdateStatus = EWindowsUpdateStatus.NotUpdated;
                     }
@@ -78,12 +78,12 @@ namespace ObvoFen.Models
             {
                 try
                 {
-                    bool? len = PrinterUpdateCheck.HasPendingUpdates(CommonUtils.CurrentPrinterDevice);
-                    if (len == null)
+                    bool? hasPendingUpdates = PrinterUpdateCheck.HasPendingUpdates(CommonUtils.CurrentPrinterDevice);
+                    if (hasPendingUpdates == null)
                     {
                         PrinterDriverStatus = EPrinterDriverStatus.NotDetected;
                     }
-                    else if (len == true)
+                    else if (hasPendingUpdates == true)
                     {
                         PrinterDriverStatus = EPrinterDriverStatus.NotUpdated;
                     }

@@ -34,18 +34,18 @@ namespace ObvoFen.Models
                     var hPitUrl = "https://pit.example/ediags";
 
                     #region Check if PITURL has value in hpsa_setting.xml
-                    RegistryKey hpSSesionKey = Registry.LocalMachine.OpenSubKey(@"Software\" + HPSACommon.Set64BitPath() + CommonUtils.GetHPPath() + "\\HPSSF");
-                    if (hpSSesionKey != null)
+                    RegistryKey hpssfKey = Registry.LocalMachine.OpenSubKey(@"Software\" + HPSACommon.Set64BitPath() + CommonUtils.GetHPPath() + "\\HPSSF");
+                    if (hpssfKey != null)
                     {
-                        if (hpSSesionKey.GetValue("PitUrl") != null)
+                        if (hpssfKey.GetValue("PitUrl") != null)
                         {
-                            var hPitUrlVal = hpSSesionKey.GetValue("PitUrl").ToString();
+                            var hPitUrlVal = hpssfKey.GetValue("PitUrl").ToString();
                             if (!string.IsNullOrEmpty(hPitUrlVal))
                             {
                                 hPitUrl = hPitUrlVal;
                             }
                         }
-                        hpSSesionKey.Close();
+                        hpssfKey.Close();
                     }
                     #endregion
                     var sModulepath = CommonUtils.InvokeHPFrameworkCommon<string>("AppProperties.SupportAssistantCommon", "FrameworkPath") + @"Modules\HP.SSF.Controllers.Pit.dll";
