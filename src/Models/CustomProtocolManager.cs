@@ -65,7 +65,7 @@ namespace ObvoFen.Models
                         DebugLog.LogDebugMessage(CustomProtocol.DebugLog, DebugLog.IndentType.None);
 
                     retVal = true;
-                    RegisterStateDataSuppport();
+                    RegisterStateDataSupport();
                     return retVal;
                 }
             }
@@ -91,7 +91,7 @@ namespace ObvoFen.Models
                     if (DebugLog.IsDebug)
                         DebugLog.LogDebugMessage(CustomProtocol.DebugLog, DebugLog.IndentType.None);
                     retVal = true;
-                    UnregisterStateDataSuppport();
+                    UnregisterStateDataSupport();
                 }
             }
             catch (Exception exception)
@@ -102,7 +102,7 @@ namespace ObvoFen.Models
             return retVal;
         }
 
-        private void RegisterStateDataSuppport()
+        private void RegisterStateDataSupport()
         {
             try
             {
@@ -115,11 +115,11 @@ namespace ObvoFen.Models
             catch (Exception exception)
             {
                 if (DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("Exception in RegisterStateDataSuppport(): " + exception.Message, DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage("Exception in RegisterStateDataSupport(): " + exception.Message, DebugLog.IndentType.None);
             }
         }
 
-        private void UnregisterStateDataSuppport()
+        private void UnregisterStateDataSupport()
         {
             try
             {
@@ -132,7 +132,7 @@ namespace ObvoFen.Models
             catch (Exception exception)
             {
                 if (DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("Exception in UnregisterStateDataSuppport(): " + exception.Message, DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage("Exception in UnregisterStateDataSupport(): " + exception.Message, DebugLog.IndentType.None);
             }
         }
     }

@@ -141,12 +141,12 @@ namespace ObvoFen.Models
                     body.Append(string.Format("<fwudyn:AutomaticUpdate>{0}</fwudyn:AutomaticUpdate>", enableStatus));
                     body.Append("</fwudyn:FirmwareUpdateConfig>");
 
-                    Byte[] bytesContnets = UTF8Encoding.UTF8.GetBytes(body.ToString());
-                    httpRequest.ContentLength = bytesContnets.Length;
+                    Byte[] bytesContents = UTF8Encoding.UTF8.GetBytes(body.ToString());
+                    httpRequest.ContentLength = bytesContents.Length;
 
                     using (Stream requestStream = httpRequest.GetRequestStream())
                     {
-                        requestStream.Write(bytesContnets, 0, bytesContnets.Length);
+                        requestStream.Write(bytesContents, 0, bytesContents.Length);
                         requestStream.Close();
 
                         using (HttpWebResponse response = httpRequest.GetResponse() as HttpWebResponse)

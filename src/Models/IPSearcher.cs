@@ -97,7 +97,7 @@ namespace ObvoFen.Models
 
                     if (printerIPEntry.Split('.').Length != 4)
                     {
-                        ConvertoToIPv4(ref printerIPEntry);
+                        ConvertToIPv4(ref printerIPEntry);
                     }
 
                     // A device is only returned when the printer answers at the address; registry
@@ -460,7 +460,7 @@ namespace ObvoFen.Models
         /// Method to convert given value to IP address
         /// </summary>
         /// <param name="printerIPAddress"></param>
-        private void ConvertoToIPv4(ref string printerIPAddress)
+        private void ConvertToIPv4(ref string printerIPAddress)
         {
             try
             {
@@ -486,7 +486,7 @@ namespace ObvoFen.Models
             {
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage($"Exception in ConvertoToIPv4() => {ex.Message}", DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage($"Exception in ConvertToIPv4() => {ex.Message}", DebugLog.IndentType.None);
                 }
             }
         }

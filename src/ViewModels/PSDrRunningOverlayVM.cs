@@ -34,7 +34,7 @@ namespace ObvoFen.ViewModels
         
         #region Variables
 
-        private System.Windows.Threading.DispatcherTimer PSDrLaucherTimer = new System.Windows.Threading.DispatcherTimer();
+        private System.Windows.Threading.DispatcherTimer PSDrLauncherTimer = new System.Windows.Threading.DispatcherTimer();
         
         private System.ComponentModel.BackgroundWorker backgroundPSDrCheckRunner;
         private CancellationTokenSource _cancellationTokenSource;
@@ -49,14 +49,14 @@ namespace ObvoFen.ViewModels
             try {
                 // A 1 ms interval makes the first tick fire almost immediately after construction.
                 // The tick stops the timer, so the background check starts only once.
-                PSDrLaucherTimer.Interval = new TimeSpan(0, 0, 0, 0, 1); // ms
-                PSDrLaucherTimer.Tick += new EventHandler(OnTimerTick);
+                PSDrLauncherTimer.Interval = new TimeSpan(0, 0, 0, 0, 1); // ms
+                PSDrLauncherTimer.Tick += new EventHandler(OnTimerTick);
                 // In the designer no timer, token or global registration is set up.
                 // _cancellationTokenSource then stays null, so ClearPendingTasks and the worker
                 // would throw there.
                 if (!System.ComponentModel.DesignerProperties.GetIsInDesignMode(new DependencyObject()))
                 {
-                    PSDrLaucherTimer.Start();
+                    PSDrLauncherTimer.Start();
                     _cancellationTokenSource = new CancellationTokenSource();
                     _cancellationToken = _cancellationTokenSource.Token;
                     // The instance is registered globally so that ClearPendingTasks can be reached
@@ -77,7 +77,7 @@ namespace ObvoFen.ViewModels
         void OnTimerTick(object sender, EventArgs e)
         {
             try {
-                PSDrLaucherTimer.Stop();
+                PSDrLauncherTimer.Stop();
                 backgroundPSDrCheckRunner = new System.ComponentModel.BackgroundWorker();
                 backgroundPSDrCheckRunner.WorkerSupportsCancellation = true;
                 backgroundPSDrCheckRunner.DoWork += new System.ComponentModel.DoWorkEventHandler(runCheckPSDr);
