@@ -48,7 +48,7 @@ namespace ObvoFen.Models
                 {
                     if (httpResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        printerStatus = (bool)(printerDevice.WorkOffline ?? true) ? EPrinterStatus.Offline : EPrinterStatus.Online;
+                        printerStatus = (printerDevice.WorkOffline ?? true) ? EPrinterStatus.Offline : EPrinterStatus.Online;
                     }
 
                     httpResponse.Close();

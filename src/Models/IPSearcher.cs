@@ -209,7 +209,7 @@ namespace ObvoFen.Models
                             addresses = null;
                             addresses = printerIPAddresses.GetRange(startIndex, count);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                     }

@@ -134,7 +134,7 @@ namespace ObvoFen.ViewModels
                 // thread, so CurrentDispatcher.Invoke runs the block at once on that thread.
                 System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() =>
                 {
-                    Navigator.NavigateToUserControl((System.Windows.Controls.UserControl)CommonUtils.GetPrinterOfflineInfoPage());
+                    Navigator.NavigateToUserControl(CommonUtils.GetPrinterOfflineInfoPage());
                     CommonUtils.MainVMInstance.DockPanelVisibility = System.Windows.Visibility.Visible;
                     CommonUtils.MainVMInstance.PSDrButtonVisibility = System.Windows.Visibility.Visible;
                     // Must run before IsFirstRun is cleared, since the first-run events are sent

@@ -240,7 +240,7 @@ namespace ObvoFen.ViewModels
                 } else {
                     Dispatcher.CurrentDispatcher.Invoke(() => {
                         IXVEVO.SupportFramework.UI.Navigation.Navigator.SetOverlayVisibility(false);
-                        Navigator.NavigateToUserControl((UserControl)CommonUtils.GetTestRunningPage());
+                        Navigator.NavigateToUserControl(CommonUtils.GetTestRunningPage());
                     });
                 }
             } catch (Exception ex) {
@@ -264,8 +264,6 @@ namespace ObvoFen.ViewModels
                 if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
                     IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in IsPSDrInstalled(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
                 }
-            } finally {
-                
             }
             return result;
         }
@@ -273,10 +271,9 @@ namespace ObvoFen.ViewModels
         bool PSDrRequirementInstalled()
         {
             bool result = false;
-            RegistryKey key = null;
             
             try {
-                using (key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full")) {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full")) {
                     if (key != null)  {
                         object value = key.GetValue("Release", null);
                         if (value != null)  {
@@ -291,8 +288,6 @@ namespace ObvoFen.ViewModels
                 if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
                     IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in PSDrRequirementsNotInstalled(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
                 }
-            } finally {
-                
             } 
             
             return result;

@@ -2,7 +2,6 @@ using ObvoFen.Models;
 using ObvoFen.Views.UserControls;
 using IXVEVO.SupportFramework.Common.Utilities;
 using IXVEVO.SupportFramework.UI.ViewModel;
-using ObvoFen.Models;
 using System;
 using System.Windows;
 using System.Windows.Input;
@@ -387,7 +386,6 @@ namespace ObvoFen.ViewModels
                     if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
                         IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in Status(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
                     }
-                } finally {
                 }
                 return text;
             }
@@ -453,7 +451,6 @@ namespace ObvoFen.ViewModels
                     if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
                         IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in AutomaticFirmwareRecommendation(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
                     }
-                } finally {
                 }
                 return text;
             }
@@ -472,7 +469,6 @@ namespace ObvoFen.ViewModels
                     if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
                         IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in AutomaticFirmwareUpdateStatus(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
                     }
-                } finally {
                 }
                 return text;
             }
@@ -491,7 +487,6 @@ namespace ObvoFen.ViewModels
                     if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
                         IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in PrinterDriverStatus(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
                     }
-                } finally {
                 }
                 return text;
             }
@@ -510,7 +505,6 @@ namespace ObvoFen.ViewModels
                     if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
                         IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in WindowsUpdateStatus(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
                     }
-                } finally {
                 }
                 return text;
             }

@@ -136,14 +136,14 @@ namespace ObvoFen.ViewModels
                     {
                         // Without a device, the error page is shown and the dock panel and PSDr
                         // button that the constructor hid are restored.
-                        Navigator.NavigateToUserControl((UserControl)CommonUtils.GetDetectPrinterErrorPage());
+                        Navigator.NavigateToUserControl(CommonUtils.GetDetectPrinterErrorPage());
                         CommonUtils.MainVMInstance.DockPanelVisibility = Visibility.Visible;
                         CommonUtils.MainVMInstance.PSDrButtonVisibility = Visibility.Visible;
                     }
                     else
                     {
                         // The buttons stay hidden on the diagnostics path.
-                        Navigator.NavigateToUserControl((UserControl)CommonUtils.GetDiagnosticRunningPage());
+                        Navigator.NavigateToUserControl(CommonUtils.GetDiagnosticRunningPage());
                     }
                 }));
             }

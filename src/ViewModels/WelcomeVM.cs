@@ -51,8 +51,7 @@ namespace ObvoFen.ViewModels
                         }
                         // Convert.ToBoolean throws on a value other than "True" or "False" in any
                         // case. That path is caught and returns false.
-                        bool value = !(Convert.ToBoolean(key.GetValue("welcome", "True")));
-                        return value;
+                        return !Convert.ToBoolean(key.GetValue("welcome", "True"));
                     }
                 }
                 catch (Exception ex)
@@ -106,7 +105,7 @@ namespace ObvoFen.ViewModels
             try
             {
                 Navigator.SetOverlayVisibility(false);
-                Navigator.NavigateToUserControl((UserControl)CommonUtils.GetTestRunningPage());
+                Navigator.NavigateToUserControl(CommonUtils.GetTestRunningPage());
             }
             catch (Exception ex)
             {
