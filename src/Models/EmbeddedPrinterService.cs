@@ -12,7 +12,7 @@ namespace ObvoFen.Models
     internal static class EmbeddedPrinterService
     {
         /// <summary>
-        /// Constructor to set SeviceInfomation.
+        /// Sets the protocols that the printer requests allow and the certificate check.
         /// </summary>
         static EmbeddedPrinterService()
         {
@@ -114,7 +114,7 @@ namespace ObvoFen.Models
         /// </summary>
         /// <param name="printerDevice">Printer to be set.</param>
         /// <param name="enableAutomaticFirmware">Set automatic firmware to enabled when this parameter is true, otherwise set automaticfirmware to disabled.</param>
-        /// <returns>EAutoFirmwareStatusChangedResult.Changed means success, EAutoFirmwareStatusChangedResult.NotIdle means printer is not idle so that cound not be changed, EAutoFirmwareStatusChangedResult.Error means getting error, EAutoFirmwareStatusChangedResult.TiemOut means request is timeout.</returns>
+        /// <returns>EAutoFirmwareStatusChangedResult.Changed means success, EAutoFirmwareStatusChangedResult.NotIdle means printer is not idle so that cound not be changed, EAutoFirmwareStatusChangedResult.Error means getting error, EAutoFirmwareStatusChangedResult.Timeout means request is timeout.</returns>
         internal static EAutoFirmwareStatusChangedResult EnableAutomaticFirmwareUpdates(PrinterDevice printerDevice, bool enableAutomaticFirmware)
         {
             EAutoFirmwareStatusChangedResult result = EAutoFirmwareStatusChangedResult.Error;

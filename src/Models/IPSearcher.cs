@@ -118,7 +118,7 @@ namespace ObvoFen.Models
             {
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage($"Exception in GetPrinterDeviceIPAddressFromRegistry(): {ex.Message}", DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage($"Exception in GetPrinterDeviceFromRegistry(): {ex.Message}", DebugLog.IndentType.None);
                 }
             }
 
@@ -219,7 +219,7 @@ namespace ObvoFen.Models
             {
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage($"Exception in GetPrinterDeviceIPAddressFromARP(): {ex.Message}", DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage($"Exception in GetPrinterDeviceFromARP(): {ex.Message}", DebugLog.IndentType.None);
                 }
             }
 
@@ -568,7 +568,7 @@ namespace ObvoFen.Models
             {
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage($"Exception in ClearPortConnectionString(): {ex.Message}", DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage($"Exception in ClearIPAddress(): {ex.Message}", DebugLog.IndentType.None);
                 }
             }
         }

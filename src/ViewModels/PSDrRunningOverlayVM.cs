@@ -286,7 +286,7 @@ namespace ObvoFen.ViewModels
                 }
             } catch (Exception ex) {
                 if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in PSDrRequirementsNotInstalled(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in PSDrRequirementInstalled(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
                 }
             } 
             
